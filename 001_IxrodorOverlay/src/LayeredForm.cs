@@ -124,7 +124,7 @@ namespace Ixrodor.Overlay
                     MouseContext mc = new MouseContext(this, m);
                     // A move with no button held means any drag is over, so capture left over from
                     // an earlier press is released.
-                    if (mc.Event == MouseEvents.Moved && mc.PressedButtons == 0)
+                    if (mc.Event == MouseEvents.Move && mc.PressedButtons == 0)
                     {
                         // The form may already be disposed while a message is still being handled;
                         // that exception is ignored.
@@ -147,8 +147,8 @@ namespace Ixrodor.Overlay
                         {
                         // Capture keeps mouse messages coming to this form while the button is
                         // held, even when the cursor is outside its bounds.
-                        case MouseEvents.Pressed:
-                        case MouseEvents.DoubleTapped:
+                        case MouseEvents.Down:
+                        case MouseEvents.DoubleClick:
                             try
                             {
                                 this.Capture = true;
