@@ -4,4 +4,4 @@ set -e
 cd "$(dirname "$0")"
 dotnet build tests/IxrodorTests/IxrodorTests.csproj
 cd bin
-mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" IxrodorTests.dll
+mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" IxrodorTests.dll -noshadow
