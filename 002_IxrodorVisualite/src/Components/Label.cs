@@ -4,6 +4,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Ixrodor;
 using Ixrodor.Gfx;
+using Brush = Ixrodor.Gfx.Brush;
 
 namespace Ixrodor.Visualite.Components {
 	/// <summary>

@@ -173,9 +173,6 @@ namespace Ixrodor
 					if (!refresh || node.Value.Time >= time)
 						return false;
 					this.list.Remove(node);
-				} else {
-					// Only a new key wakes the cleaner from here.
-					this.signal.Set();
 				}
 
 				var entry = new CacheEntry(value, time);
@@ -198,7 +195,9 @@ namespace Ixrodor
 				}
 
 				this.dict[value] = node;
-				if (this.list.Count > this.maxsize)
+				// Only a new key or an overfull list wakes the cleaner from here, once the entry
+				// is in the list, so the cleaner cannot wake to an empty list and sleep past it.
+				if (!found || this.list.Count > this.maxsize)
 					this.signal.Set();
 				// The result is true only for a key that was not present. A refreshed entry
 				// returns false.
