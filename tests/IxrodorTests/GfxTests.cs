@@ -39,6 +39,12 @@ namespace IxrodorTests
 						context.SetOrigin(10, 0);
 						context.FillRectangle(surface.CreateSharedBrush(Color.Red), new Rectangle(0, 0, 10, 10));
 						context.DrawLine(surface.CreateSharedPen(Color.Blue), new Point(0, 20), new Point(30, 20));
+						context.BeginTransform();
+						context.TranslateTransform(0, 25);
+						context.ScaleTransform(2, 2);
+						context.FillRectangle(surface.Toolkit.GreenBrush, new Rectangle(0, 0, 5, 5));
+						context.EndTransform();
+						context.FillRectangle(surface.CreateSharedBrush(Color.Yellow), new Rectangle(0, 0, 1, 1));
 						context.SetOrigin(0, 0);
 						context.DrawImage(texture, new Rectangle(60, 0, 4, 4), 0, 0, 4, 4, GraphicsUnit.Pixel, 0.5f);
 						context.DrawString("W", font, surface.Toolkit.WhiteBrush, 40, 10);
@@ -50,6 +56,9 @@ namespace IxrodorTests
 				}
 				Assert.Equal(Color.Red.ToArgb(), Pixel(canvas, 15, 5).ToArgb());
 				Assert.Equal(Color.Black.ToArgb(), Pixel(canvas, 5, 5).ToArgb());
+				Assert.Equal(Color.Yellow.ToArgb(), Pixel(canvas, 10, 0).ToArgb());
+				Assert.True(Pixel(canvas, 18, 33).G > 100 && Pixel(canvas, 18, 33).R == 0);
+				Assert.Equal(Color.Black.ToArgb(), Pixel(canvas, 22, 33).ToArgb());
 				Assert.True(Pixel(canvas, 25, 20).B >= 128 && Pixel(canvas, 25, 20).R == 0);
 				Assert.Equal(0, Pixel(canvas, 25, 25).B);
 				Assert.InRange(Pixel(canvas, 61, 1).G, 100, 200);

@@ -101,7 +101,7 @@ namespace IxrodorTests
 			root.AddChild(0, probe);
 			var device = new GdiDevice();
 			var form = new TestForm(root);
-			var animator = new OverlayAnimator(form, device, root) { FrameRate = 60 };
+			var animator = new OverlayAnimator(form, device, root) { Vsync = true };
 			string callbackThread = null;
 			RunForm(form, () => {
 				Assert.True(WaitFor(() => probe.BoundSize != null));
@@ -113,6 +113,8 @@ namespace IxrodorTests
 				Assert.True(WaitFor(() => root.Width == form.Width && root.Height == form.Height));
 				// Frames reach the window: the stand-in knows the window from UpdateLayeredWindow.
 				Assert.True(WaitFor(() => { try { return User32.GetWindowRect(form.CachedHandle).Size == form.Size; } catch { return false; } }));
+				// Composition stays on with the stand-in's DWM, so vsync stays in effect.
+				Assert.True(animator.Vsync);
 			});
 			Assert.True(WaitFor(() => root.Disposed && device.Disposed && animator.Disposed));
 		}
