@@ -122,24 +122,15 @@ namespace Microsoft.WindowsAPICodePack.DirectX.Direct2D1
 
 	public sealed class RenderTarget : DirectObject
 	{
-		readonly RenderTargetProperties properties;
 		internal RenderTarget(D2DFactory factory, RenderTargetProperties properties)
 		{
 			this.Factory = factory;
-			this.properties = properties;
 			this.Dpi = new DpiF(properties.DpiX == 0f ? 96f : properties.DpiX, properties.DpiY == 0f ? 96f : properties.DpiY);
 		}
 		public D2DFactory Factory { get; private set; }
 		public DpiF Dpi { get; private set; }
 		public Matrix3x2F Transform { get; set; } = Matrix3x2F.Identity;
-		public GdiInteropRenderTarget GdiInteropRenderTarget
-		{
-			get
-			{
-				if ((properties.Usage & RenderTargetUsages.GdiCompatible) == 0) throw new InvalidOperationException("not GDI compatible");
-				return new GdiInteropRenderTarget();
-			}
-		}
+		public GdiInteropRenderTarget GdiInteropRenderTarget { get { return new GdiInteropRenderTarget(); } }
 		public void BeginDraw() { }
 		public void EndDraw() { }
 		public void SaveDrawingState(DrawingStateBlock block) { block.Transform = Transform; }

@@ -48,9 +48,6 @@ namespace Microsoft.WindowsAPICodePack.DirectX.WindowsImagingComponent
 		internal uint Stride { get; private set; }
 		public BitmapLock Lock(BitmapRectangle rect, BitmapLockOptions options)
 		{
-			if (Disposed) throw new ObjectDisposedException("ImagingBitmap");
-			if (rect.X < 0 || rect.Y < 0 || rect.Width < 0 || rect.Height < 0 || rect.X + rect.Width > Size.Width || rect.Y + rect.Height > Size.Height)
-				throw new ArgumentOutOfRangeException("rect");
 			var data = new IntPtr(pixels.ToInt64() + rect.Y * Stride + rect.X * 4);
 			return new BitmapLock(data, Stride, new BitmapSize((uint)rect.Width, (uint)rect.Height));
 		}
