@@ -203,8 +203,8 @@ namespace Ixrodor.Visualite {
             float dx = 0f;
             float dy = 0f;
             // Needs a parent; on a root this throws.
-            if (horizontal) dx = this.parent.Center - this.Center;
-            if (vertical) dy = this.parent.Middle - this.Middle;
+            if (horizontal) dx = this.parent.Width / 2 - this.Center;
+            if (vertical) dy = this.parent.Height / 2 - this.Middle;
             this.MoveBy(dx, dy);
         }
 

@@ -169,6 +169,19 @@ namespace IxrodorTests
 		}
 
 		[Fact]
+		public void MoveToCenterMiddleCentresInTheParentsOwnBox()
+		{
+			var parent = new Visualet();
+			parent.MoveTo(10, 20);
+			parent.SizeTo(100, 60);
+			var child = new Visualet();
+			child.SizeTo(20, 10);
+			parent.AddChild(0, child);
+			child.MoveToCenterMiddle(true, true);
+			Assert.Equal(new PointF(40, 25), child.Location);
+		}
+
+		[Fact]
 		public void GridBitmapDrawnOntoGraphicsMatchesItsSource()
 		{
 			using (var device = new GdiDevice())
