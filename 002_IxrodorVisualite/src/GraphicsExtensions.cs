@@ -13,8 +13,8 @@ namespace Ixrodor.Visualite {
             GraphicsState s = g.Save();
             // Scales by the destination-to-source ratio; srcX, srcY and unit do not enter the
             // transform.
+            g.TranslateTransform(dst.X, dst.Y);
             g.ScaleTransform(dst.Width*1.0f/srcW, dst.Height*1.0f/srcH);
-            g.TranslateTransform(-dst.X, -dst.Y);
             DrawImage(g, self, ia);
             g.Restore(s);
         }
@@ -41,14 +41,14 @@ namespace Ixrodor.Visualite {
                 ia);
         }
         /// <summary>
-        /// Translates by the negated position before delegating to the two-argument overload.
+        /// Translates to the position before delegating to the two-argument overload.
         /// </summary>
         public static void DrawImage(
             this Graphics g, GridBitmap self,
             int dstX, int dstY,
             ImageAttributes ia) {
             GraphicsState s = g.Save();
-            g.TranslateTransform(-dstX, -dstY);
+            g.TranslateTransform(dstX, dstY);
             DrawImage(g, self, ia);
             g.Restore(s);
         }

@@ -73,12 +73,12 @@ namespace Ixrodor.Visualite {
             // The buffer is shared by every grid from the same cache, so drawing into it is
             // serialised on the buffer itself.
             lock (buffer) {
-                int bufCell_Width = CalcCount(buffer.Width, this.CellWidth);
-                int bufCell_Height = CalcCount(buffer.Height, this.CellHeight);
-                // Steps are whole cell multiples so band edges fall on cell edges, e.g. buffer 300
-                // wide with 128-wide cells steps by 384.
-                int bufSize_Width = AlignSize(buffer.Width, this.CellWidth);
-                int bufSize_Height = AlignSize(buffer.Height, this.CellHeight);
+                int bufCell_Width = buffer.Width / this.CellWidth;
+                int bufCell_Height = buffer.Height / this.CellHeight;
+                // Steps are the whole cells that fit in the buffer so band edges fall on cell edges,
+                // e.g. buffer 300 wide with 128-wide cells steps by 256.
+                int bufSize_Width = bufCell_Width * this.CellWidth;
+                int bufSize_Height = bufCell_Height * this.CellHeight;
                 int bufCount_X = CalcCount(this.Width, buffer.Width);
                 int bufCount_Y = CalcCount(this.Height, buffer.Height);
                 int height_des = this.Height;

@@ -181,33 +181,63 @@ namespace IxrodorTests
 			Assert.Equal(new PointF(40, 25), child.Location);
 		}
 
+		static GridBitmap DrawGrid(Device device, GridBitmapCache cache, Bitmap scene)
+		{
+			var grid = cache.LeaseBitmap(scene.Width, scene.Height);
+			using (var source = device.CreateCanvas(scene))
+				grid.Draw(context => {
+					context.Clear();
+					using (var s = source.CreateSurface()) context.DrawImageUnscaled(s.CreateTexture(source), new Rectangle(0, 0, scene.Width, scene.Height));
+				});
+			return grid;
+		}
+
+		[Theory]
+		[InlineData(32, 32, 40, 20, 6)]
+		[InlineData(40, 24, 50, 30, 8)]
+		public void GridBitmapDrawnOntoGraphicsMatchesItsSource(int bufWidth, int bufHeight, int width, int height, int cells)
+		{
+			using (var device = new GdiDevice())
+			using (var cache = new GridBitmapCache(device, 16, 16, bufWidth, bufHeight))
+			using (var expected = new Bitmap(width, height))
+			using (var actual = new Bitmap(width, height)) {
+				using (var g = Graphics.FromImage(expected)) {
+					g.Clear(Color.Transparent);
+					g.FillRectangle(Brushes.Red, 3, 2, 30, 5);
+					g.FillRectangle(Brushes.Blue, 10, 12, width - 11, height - 13);
+					g.FillRectangle(Brushes.Lime, width - 4, 0, 4, height);
+				}
+				using (var grid = DrawGrid(device, cache, expected))
+				using (var g = Graphics.FromImage(actual)) {
+					Assert.Equal(cells, grid.CellCountX * grid.CellCountY);
+					g.DrawImage(grid, (System.Drawing.Imaging.ImageAttributes)null);
+				}
+				for (int y = 0; y < height; y++)
+					for (int x = 0; x < width; x++)
+						Assert.True(expected.GetPixel(x, y) == actual.GetPixel(x, y), x + "," + y + " " + actual.GetPixel(x, y));
+			}
+		}
+
 		[Fact]
-		public void GridBitmapDrawnOntoGraphicsMatchesItsSource()
+		public void GridBitmapLandsAtTheDestinationOnGraphics()
 		{
 			using (var device = new GdiDevice())
 			using (var cache = new GridBitmapCache(device, 16, 16, 32, 32))
-			using (var grid = cache.LeaseBitmap(40, 20))
-			using (var expected = new Bitmap(40, 20))
-			using (var actual = new Bitmap(40, 20)) {
-				Action<Graphics> scene = g => {
-					g.Clear(Color.Transparent);
-					g.FillRectangle(Brushes.Red, 3, 2, 30, 5);
-					g.FillRectangle(Brushes.Blue, 10, 12, 29, 7);
-					g.FillRectangle(Brushes.Lime, 36, 0, 4, 20);
-				};
-				using (var g = Graphics.FromImage(expected)) scene(g);
-				Assert.Equal(3 * 2, grid.CellCountX * grid.CellCountY);
-				using (var source = device.CreateCanvas(expected))
+			using (var scene = new Bitmap(40, 20))
+			using (var actual = new Bitmap(100, 60)) {
+				using (var g = Graphics.FromImage(scene)) g.FillRectangle(Brushes.Red, 0, 0, 4, 4);
+				using (var grid = DrawGrid(device, cache, scene))
 				using (var g = Graphics.FromImage(actual)) {
-					grid.Draw(context => {
-						context.Clear();
-						using (var s = source.CreateSurface()) context.DrawImageUnscaled(s.CreateTexture(source), new Rectangle(0, 0, 40, 20));
-					});
-					g.DrawImage(grid, (System.Drawing.Imaging.ImageAttributes)null);
+					g.DrawImage(grid, 5, 7, null);
+					Assert.Equal(Color.Red.ToArgb(), actual.GetPixel(5, 7).ToArgb());
+					Assert.Equal(0, actual.GetPixel(4, 6).A);
+					g.Clear(Color.Transparent);
+					g.DrawImage(grid, new Rectangle(10, 10, 80, 40), new Rectangle(0, 0, 40, 20));
+					Assert.Equal(Color.Red.ToArgb(), actual.GetPixel(11, 11).ToArgb());
+					Assert.Equal(Color.Red.ToArgb(), actual.GetPixel(16, 16).ToArgb());
+					Assert.Equal(0, actual.GetPixel(20, 20).A);
+					Assert.Equal(0, actual.GetPixel(8, 8).A);
 				}
-				for (int y = 0; y < 20; y++)
-					for (int x = 0; x < 40; x++)
-						Assert.True(expected.GetPixel(x, y) == actual.GetPixel(x, y), x + "," + y + " " + actual.GetPixel(x, y));
 			}
 		}
 	}
