@@ -47,7 +47,7 @@ namespace Microsoft.WindowsAPICodePack.DirectX.DirectWrite
 		internal TextLayout(string text, TextFormat format, float maxWidth)
 		{
 			float charWidth = format.FontSize / 2f;
-			int perLine = Math.Max(1, (int)(maxWidth / charWidth));
+			int perLine = (int)Math.Max(1, Math.Min(maxWidth / charWidth, 1e9f));
 			var lines = (text ?? "").Split('\n');
 			int longest = lines.Max(l => l.Length);
 			int count = lines.Sum(l => Math.Max(1, (l.Length + perLine - 1) / perLine));

@@ -118,6 +118,17 @@ namespace IxrodorTests
 			}
 		}
 
+		[Theory]
+		[InlineData(1)]
+		[InlineData(2)]
+		public void DirectXUnboundedMeasureKeepsTheTextOnOneLine(int kind)
+		{
+			using (Device device = kind == 1 ? (Device)new DxDevice1() : new DxDevice2()) {
+				var font = device.CreateTextFormat("DejaVu Sans", FontWeight.Bold, 12);
+				Assert.Equal(font.MeasureText("abcd", 1000, 1000), font.MeasureText("abcd"));
+			}
+		}
+
 		[Fact]
 		public void DxDevice1CopiesAnImageIntoItsCanvas()
 		{
