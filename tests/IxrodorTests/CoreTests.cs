@@ -58,6 +58,9 @@ namespace IxrodorTests
 				Assert.False(cache.PopLatest(s => s == "z", out hit));
 				cache.Remove("a");
 				Assert.Equal(new[] { "c" }, cache.ToArray());
+				for (int i = 0; i < 20000; i++) { cache.Add("n"); cache.Clear(); }
+				Assert.True(cache.Add("d", DateTime.UtcNow.AddHours(-2)));
+				Assert.True(WaitFor(() => cache.Count == 0));
 			}
 			using (var cache = new CacheList<string>(3, "size")) {
 				cache.Add("x", t);
@@ -93,10 +96,19 @@ namespace IxrodorTests
 			AtomicDateTime at = dt;
 			AtomicTimeSpan span = TimeSpan.FromHours(1);
 			Assert.Equal(dt.AddHours(-1), at - span);
+			var holder = new Holder { Time = dt, Span = TimeSpan.FromHours(1) };
+			var setter = new Thread(() => { while (!holder.Stop) { holder.Time.Set(dt); holder.Span.Set(TimeSpan.FromHours(1)); } }) { IsBackground = true };
+			setter.Start();
+			var reads = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 100000; i++) Assert.Equal(dt.AddHours(-1), holder.Time - holder.Span); });
+			Assert.True(reads.Wait(10000));
+			holder.Stop = true;
+			setter.Join();
 			Assert.Equal(TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(1.5).Multiply(2));
 			Assert.Equal(TimeSpan.FromSeconds(0.5), TimeSpan.FromSeconds(1).Divide(2));
 			Assert.Equal(TimeSpan.FromSeconds(4), TimeSpan.FromSeconds(-4).Abs());
 		}
+
+		sealed class Holder { public AtomicDateTime Time; public AtomicTimeSpan Span; public volatile bool Stop; }
 
 		sealed class Disposable : DisposableImpl
 		{

@@ -1,7 +1,7 @@
 /*
- * Struct holders for a DateTime and a TimeSpan, where every read and write goes through a
- * SpinLock. Implicit conversions let them stand in for the plain types. As value types, each copy
- * carries its own lock and its own value.
+ * Struct holders for a DateTime and a TimeSpan, where Value and Set go through a SpinLock.
+ * Implicit conversions let them stand in for the plain types. As value types, each copy carries
+ * its own lock and its own value.
  */
 using System;
 using System.Threading;
@@ -35,7 +35,11 @@ namespace Ixrodor
 			spin.Exit(true);
 		}
 
-		public static implicit operator DateTime(AtomicDateTime obj) { return obj.Value; }
+		/// <summary>
+		/// The operand is a copy, whose lock may have been copied while another thread held it, so
+		/// the copy's value is read without its lock.
+		/// </summary>
+		public static implicit operator DateTime(AtomicDateTime obj) { return obj.value; }
 
 		/// <summary>
 		/// The conversion builds a new holder whose lock is not held.
@@ -43,7 +47,7 @@ namespace Ixrodor
 		public static implicit operator AtomicDateTime(DateTime obj) { return new AtomicDateTime { value = obj }; }
 
 		/// <summary>
-		/// Each operand is read through its own lock, and the result is a plain DateTime.
+		/// Each operand is a copy read as in the conversions, and the result is a plain DateTime.
 		/// </summary>
 		public static DateTime operator -(AtomicDateTime time, AtomicTimeSpan span) { return (DateTime)time - (TimeSpan)span; }
 	}
@@ -71,7 +75,7 @@ namespace Ixrodor
 			spin.Exit(true);
 		}
 
-		public static implicit operator TimeSpan(AtomicTimeSpan obj) { return obj.Value; }
+		public static implicit operator TimeSpan(AtomicTimeSpan obj) { return obj.value; }
 
 		public static implicit operator AtomicTimeSpan(TimeSpan obj) { return new AtomicTimeSpan { value = obj }; }
 	}

@@ -28,7 +28,8 @@ namespace Ixrodor
 	        	var bo = (i * 5) % 8;
 				// For i = 1, bn = 0 and bo = 5, so the low 3 bits of val fill the top of byte 0.
 				// The Byte cast discards the rest, and the next line shifts those into byte 1.
-				buffer[bn + 0] |= (Byte)(val << bo);
+				if (bn < buffer.Length)
+					buffer[bn + 0] |= (Byte)(val << bo);
 				if (bn + 1 < buffer.Length)
 					buffer[bn + 1] |= (Byte)(val >> (8 - bo));
 			}

@@ -105,6 +105,8 @@ namespace Ixrodor
 					lock(this) {
 						var now  = Chronos.UtcNow;
 						var last = this.list.Last;
+						// Clear or Remove may have emptied the list since the count was checked.
+						if (last == null) break;
 						// Eviction stops when the tail is still fresh and the count is below the
 						// maximum, so at a count equal to maxsize the tail is still removed.
 						// Example: with a duration of 10 minutes and a tail added 7 minutes ago,
@@ -246,7 +248,7 @@ namespace Ixrodor
 		/// <summary>
 		/// This throws KeyNotFoundException when the value is absent.
 		/// </summary>
-		public DateTime GetLastUpdatedTime(T value) { return this.dict[value].Value.Time; }
+		public DateTime GetLastUpdatedTime(T value) { lock(this) return this.dict[value].Value.Time; }
 
 		public T[] ToArray(int limit)
 		{
