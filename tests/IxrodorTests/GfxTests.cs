@@ -53,6 +53,8 @@ namespace IxrodorTests
 					}
 					Assert.Equal(14f, font.SizeInPoints, 3);
 					Assert.True(font.MeasureText("WWWW", 1000, 1000).Width > font.MeasureText("W", 1000, 1000).Width);
+					var wrapped = font.MeasureText("W W W W W W", 40, 1000);
+					Assert.True(wrapped.Width <= 40 && wrapped.Height > 2 * font.MeasureText("W").Height);
 				}
 				Assert.Equal(Color.Red.ToArgb(), Pixel(canvas, 15, 5).ToArgb());
 				Assert.Equal(Color.Black.ToArgb(), Pixel(canvas, 5, 5).ToArgb());

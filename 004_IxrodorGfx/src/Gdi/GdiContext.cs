@@ -86,8 +86,10 @@ namespace Ixrodor.Gfx.Gdi
         /// 座標変換を終了します。
         /// </summary>
         public override void EndTransform() {
-            // Restores both the matrix and the origin saved by BeginTransform.
+            // Restores both the matrix and the origin saved by BeginTransform. The Graphics keeps
+            // a copy of the matrix, so the saved one is released here.
             g.Transform = matrix;
+            matrix.Dispose();
             origin = oldorigin;
         }
 

@@ -77,12 +77,12 @@ namespace Ixrodor.Gfx.Gdi
         /// </summary>
         public override Drawing.SizeF MeasureText(string text, float maxWidth, float maxHeight) {
             // A new Graphics per call, disposed at once. The hints match the antialiased drawing
-            // mode so measurements agree with it.
+            // mode so measurements agree with it. The text wraps within maxWidth and maxHeight.
             using (var g = Drawing.Graphics.FromImage(refimg)) {
                 g.TextRenderingHint = Text.TextRenderingHint.AntiAlias;
                 g.SmoothingMode = Drawing2D.SmoothingMode.HighQuality;
                 g.PixelOffsetMode = Drawing2D.PixelOffsetMode.Default;
-                return g.MeasureString(text, font);
+                return g.MeasureString(text, font, new Drawing.SizeF(maxWidth, maxHeight));
             }
         }
     }

@@ -22,9 +22,9 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
 
     protected override void DisposeImpl() {
       this.target.EndDraw();
-      // Restores a drawing state still saved by a BeginTransform that had no matching
+      // Restores and releases a drawing state still saved by a BeginTransform that had no matching
       // EndTransform.
-      if (this.dsb != null) this.target.RestoreDrawingState(this.dsb);
+      if (this.dsb != null) { this.target.RestoreDrawingState(this.dsb); this.dsb.Dispose(); }
     }
 
 

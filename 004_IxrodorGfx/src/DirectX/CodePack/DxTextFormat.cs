@@ -39,8 +39,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
     }
 
     /// <summary>
-    /// Height is in DIPs. With uniform spacing it multiplies the size by the spacing height, e.g.
-    /// 16 * 1.5 = 24.
+    /// Height is in DIPs. With uniform spacing it is the spacing height, which is already in DIPs.
     /// </summary>
     public override float Height {
       get {
@@ -49,7 +48,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
         case LineSpacingMethod.Default:
           return this.format.FontSize;
         case LineSpacingMethod.Uniform:
-          return this.format.FontSize * this.format.LineSpacing.Height;
+          return this.format.LineSpacing.Height;
         default:
           throw new NotSupportedException();
         }
@@ -62,9 +61,10 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
 
     public override SizeF MeasureText(string text, float maxWidth, float maxHeight) {
       // Layout sized by maxWidth and maxHeight; text is wrapped within maxWidth.
-      var textext = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight);
-      var textmetrics = textext.Metrics;
-      return new SizeF(textmetrics.Width, textmetrics.Height);
+      using (var textext = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight)) {
+        var textmetrics = textext.Metrics;
+        return new SizeF(textmetrics.Width, textmetrics.Height);
+      }
     }
   }
 }
