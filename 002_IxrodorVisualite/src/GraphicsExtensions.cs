@@ -11,10 +11,12 @@ namespace Ixrodor.Visualite {
             int srcX, int srcY, int srcW, int srcH, GraphicsUnit unit,
             ImageAttributes ia) {
             GraphicsState s = g.Save();
-            // Scales by the destination-to-source ratio; srcX, srcY and unit do not enter the
-            // transform.
+            // Clips to the destination, scales by the destination-to-source ratio and shifts by the
+            // source offset; unit does not enter the transform.
+            g.IntersectClip(dst);
             g.TranslateTransform(dst.X, dst.Y);
             g.ScaleTransform(dst.Width*1.0f/srcW, dst.Height*1.0f/srcH);
+            g.TranslateTransform(-srcX, -srcY);
             DrawImage(g, self, ia);
             g.Restore(s);
         }

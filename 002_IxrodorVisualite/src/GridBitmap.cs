@@ -63,12 +63,24 @@ namespace Ixrodor.Visualite {
         public int CellCountY { get { return CalcCount(this.Height, this.CellSize.Height); } }
 
         /// <summary>
-        /// Renders the whole image through one shared buffer, one buffer-sized band at a time, then
-        /// slices each band into cells.
+        /// Renders the whole image through the cache's shared buffer, one buffer-sized band at a
+        /// time, then slices each band into cells.
         /// </summary>
         public void Draw(Action<Context> action) {
             if (this.Width == 0 || this.Height == 0)
                 return;
+            if (this.Cache == null) {
+                // Without a cache there is no shared buffer, so the action draws into each cell in
+                // turn, its origin shifted to the cell's place.
+                for (int i = 0; i < this.CellCountX * this.CellCountY; i++) {
+                    using (Surface srf = this.Cells[i].CreateSurface(false))
+                    using (Context g = srf.BeginDraw()) {
+                        g.SetOrigin(-(i % this.CellCountX) * this.CellWidth, -(i / this.CellCountX) * this.CellHeight);
+                        action(g);
+                    }
+                }
+                return;
+            }
             Canvas buffer = this.Cache.GetBufferBitmap(this.Width, this.Height);
             // The buffer is shared by every grid from the same cache, so drawing into it is
             // serialised on the buffer itself.

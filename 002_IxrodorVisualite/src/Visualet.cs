@@ -128,9 +128,9 @@ namespace Ixrodor.Visualite {
             if (visualet != null)
                 visualet.order = order;
             this.newchildren.Enqueue(visualet);
-            // The flag is raised from the parent upward; this node's own queue is checked by count
-            // regardless.
-            RaiseQueuedChildFlag(this.parent);
+            // The flag is raised from this node upward, so a node that queues children before it is
+            // attached still carries the flag into AddChild.
+            RaiseQueuedChildFlag(this);
         }
         private static void RaiseQueuedChildFlag(Visualet p) {
             while (p != null) {
@@ -376,6 +376,7 @@ namespace Ixrodor.Visualite {
                         // The index is stepped back so the next child is not skipped after
                         // removal.
                         this.children.RemoveAt(i--);
+                        if (this.mouseCaptured == c) this.mouseCaptured = null;
                         c.Dispose();
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Ixrodor.Gfx;
 using Ixrodor.Gfx.Gdi;
@@ -84,6 +85,12 @@ namespace IxrodorTests
 				root.AcceptNewChildren(device, canvas, surface);
 				Assert.Equal(0, root.ChildCount);
 				Assert.False(red.Disposed);
+
+				var late = new Visualet();
+				late.EnqueueChild(0, new Visualet());
+				root.AddChild(0, late);
+				root.AcceptNewChildren(device, canvas, surface);
+				Assert.Equal(1, late.ChildCount);
 			}
 		}
 
@@ -149,6 +156,11 @@ namespace IxrodorTests
 				Assert.True(label.Width > 0 && label.Height > 0);
 				Assert.True(CountPixels(canvas, c => c.R > 200 && c.G > 200 && c.B < 50) > 10);
 				Assert.Equal(Color.Navy.ToArgb(), Pixel(canvas, 1, 1).ToArgb());
+
+				var width = label.Width;
+				label.SetFont("DejaVu Sans", FontWeight.Bold, 30);
+				root.Paint(device, canvas, surface, Point.Empty, 2, true);
+				Assert.True(label.Width > width);
 			}
 		}
 
@@ -183,7 +195,8 @@ namespace IxrodorTests
 
 		static GridBitmap DrawGrid(Device device, GridBitmapCache cache, Bitmap scene)
 		{
-			var grid = cache.LeaseBitmap(scene.Width, scene.Height);
+			var grid = cache != null ? cache.LeaseBitmap(scene.Width, scene.Height) : new GridBitmap(scene.Width, scene.Height,
+				Enumerable.Range(0, GridBitmap.CalcCount(scene.Width, 16) * GridBitmap.CalcCount(scene.Height, 16)).Select(i => device.CreateCanvas(16, 16)).ToArray(), null);
 			using (var source = device.CreateCanvas(scene))
 				grid.Draw(context => {
 					context.Clear();
@@ -195,10 +208,11 @@ namespace IxrodorTests
 		[Theory]
 		[InlineData(32, 32, 40, 20, 6)]
 		[InlineData(40, 24, 50, 30, 8)]
+		[InlineData(0, 0, 40, 20, 6)]
 		public void GridBitmapDrawnOntoGraphicsMatchesItsSource(int bufWidth, int bufHeight, int width, int height, int cells)
 		{
 			using (var device = new GdiDevice())
-			using (var cache = new GridBitmapCache(device, 16, 16, bufWidth, bufHeight))
+			using (var cache = bufWidth == 0 ? null : new GridBitmapCache(device, 16, 16, bufWidth, bufHeight))
 			using (var expected = new Bitmap(width, height))
 			using (var actual = new Bitmap(width, height)) {
 				using (var g = Graphics.FromImage(expected)) {
@@ -237,6 +251,11 @@ namespace IxrodorTests
 					Assert.Equal(Color.Red.ToArgb(), actual.GetPixel(16, 16).ToArgb());
 					Assert.Equal(0, actual.GetPixel(20, 20).A);
 					Assert.Equal(0, actual.GetPixel(8, 8).A);
+					g.Clear(Color.Transparent);
+					g.DrawImage(grid, new Rectangle(10, 10, 20, 20), new Rectangle(2, 2, 20, 20));
+					Assert.Equal(Color.Red.ToArgb(), actual.GetPixel(10, 10).ToArgb());
+					Assert.Equal(0, actual.GetPixel(9, 9).A);
+					Assert.Equal(0, actual.GetPixel(12, 12).A);
 				}
 			}
 		}

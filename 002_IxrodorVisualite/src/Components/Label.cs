@@ -211,14 +211,15 @@ namespace Ixrodor.Visualite.Components {
 					this.currentFontSize = size;
 				}
 
+				Utility.DisposeAndNull(ref tfTitle);
 				this.tfTitle = context.Device.CreateTextFormat(family, (FontWeight) weight, size);
 				relayout = true;
 			}
 			#endregion
 
-			// A new font with the same text still re-measures, because relayout bypasses the
-			// equality check.
-			var text = Interlocked.Exchange(ref updatedText, null);
+			// A new font re-measures the current text even when no text is queued, because relayout
+			// bypasses the equality check.
+			var text = Interlocked.Exchange(ref updatedText, null) ?? (relayout ? this.currentText : null);
 			if (text != null && (text != this.currentText || relayout)) {
 				Utility.DisposeAndNull(ref buffer);
 
