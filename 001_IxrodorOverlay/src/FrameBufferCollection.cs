@@ -4,7 +4,7 @@
  * producer takes an empty buffer with GetEmptyBuffer, draws it and hands it on with PushBuffer; a
  * consumer takes it with GetBuffer and gives it back with ReturnBuffer. Both getters poll with
  * Sleep(0) until a buffer shows up, and return null once the collection is disposed. After
- * disposal, pushed buffers are not queued and returned ones are disposed, and Clear disposes
+ * disposal, pushed and returned buffers are disposed instead of queued, and Clear disposes
  * everything still queued.
  */
 using System.Collections.Generic;
@@ -65,9 +65,12 @@ namespace Ixrodor.Overlay
         {
             lock (readyqueue)
             {
-                // After disposal the surface is not queued.
+                // After disposal the surface is disposed instead of queued.
                 if (Disposed)
+                {
+                    surface.Dispose();
                     return;
+                }
                 readyqueue.Enqueue(new Item(time, surface));
             }
         }

@@ -133,15 +133,16 @@ namespace Ixrodor.Overlay
                 int r = rectNext.Right - rectSelf.Right;
                 int t = rectSelf.Top - rectNext.Top;
                 int b = rectNext.Bottom - rectSelf.Bottom;
-                // Attached is raised before the new handle and rectangle are stored.
+                // Attached is raised before the new handle and rectangle are stored. The handle is
+                // stored last, so the polling thread never sees it with the old rectangle or margins.
                 if (Attached != null)
                     Attached(this);
-                this.wndAttached = wndNext;
                 this.rectAttached = rectNext;
                 relative.L.Set(l, rectNext.Width);
                 relative.R.Set(r, rectNext.Width);
                 relative.T.Set(t, rectNext.Height);
                 relative.B.Set(b, rectNext.Height);
+                this.wndAttached = wndNext;
             }
             catch
             {
