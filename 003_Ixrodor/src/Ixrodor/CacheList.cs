@@ -86,8 +86,8 @@ namespace Ixrodor
 
 		void ClearWithoutLock()
 		{
-			foreach(var pair in this.list) {
-				var disposable = pair.Value as IDisposable;
+			foreach(var entry in this.list) {
+				var disposable = entry.Value as IDisposable;
 				if (disposable != null) disposable.Dispose();
 			}
 			this.list.Clear();
