@@ -101,7 +101,6 @@ namespace Ixrodor.Gfx
         /// 線を表示します。
         /// </summary>
         public void DrawLine(Pen pen, Drawing.Point p0, Drawing.Point p1) {
-            Drawing.PointF origin = this.origin;
             // Origin is added to both endpoints; with origin (10, 20), p0 (1, 1) is drawn at (11,
             // 21).
             DrawLineImpl(pen, p0.Add(origin), p1.Add(origin));
@@ -111,7 +110,6 @@ namespace Ixrodor.Gfx
         /// 線を表示します。
         /// </summary>
         public void DrawLine(Pen pen, Drawing.PointF p0, Drawing.PointF p1) {
-            Drawing.PointF origin = this.origin;
             DrawLineImpl(pen, p0.Add(origin), p1.Add(origin));
         }
 
@@ -135,7 +133,6 @@ namespace Ixrodor.Gfx
         /// 指定したテクスチャを起点となる dx, dy を指定して表示します。
         /// </summary>
         public void DrawTexture(Texture bitmap, Drawing.Rectangle src, Drawing.Rectangle dst, float alpha) {
-            Drawing.PointF origin = this.origin;
             // Only the destination is offset; src stays in texture pixels.
             DrawTextureImpl(bitmap, src, dst.Add(origin), alpha);
         }
@@ -144,7 +141,6 @@ namespace Ixrodor.Gfx
         /// 指定したテクスチャを起点となる dx, dy を指定して表示します。
         /// </summary>
         public void DrawTexture(Texture bitmap, Drawing.RectangleF src, Drawing.RectangleF dst, float alpha) {
-            Drawing.PointF origin = this.origin;
             DrawTextureImpl(bitmap, src, dst.Add(origin), alpha);
         }
 
@@ -264,7 +260,7 @@ namespace Ixrodor.Gfx
         public void DrawImage(Texture image, Drawing.Rectangle destRect,
             int srcX, int srcY, int srcWidth, int srcHeight, Drawing.GraphicsUnit srcUnit, 
             float alpha) {
-            DrawImage(image, (Drawing.RectangleF)destRect, (float)srcX, (float)srcY, (float)srcWidth, (float)srcHeight, srcUnit, alpha);
+            DrawImage(image, (Drawing.RectangleF)destRect, srcX, srcY, srcWidth, srcHeight, srcUnit, alpha);
         }
 
         /// <summary>

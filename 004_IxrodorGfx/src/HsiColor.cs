@@ -17,11 +17,11 @@ namespace Ixrodor.Gfx {
         /// </summary>
         public static HsiColor FromAhsi(int h, int s, int i)
         {
-            HsiColor ahsi;
-            ahsi.H = h;
-            ahsi.S = s;
-            ahsi.I = i;
-            return ahsi;
+            HsiColor hsi;
+            hsi.H = h;
+            hsi.S = s;
+            hsi.I = i;
+            return hsi;
         }
 
         /// <summary>

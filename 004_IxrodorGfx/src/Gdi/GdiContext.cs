@@ -76,10 +76,9 @@ namespace Ixrodor.Gfx.Gdi
             // offset twice. Calls must pair with EndTransform and not nest, since the saved state
             // is a single field.
             matrix = g.Transform;
-            var origin = this.origin;
-            oldorigin = origin;
+            oldorigin = this.origin;
             this.origin = Drawing.PointF.Empty;
-            g.TranslateTransform(origin.X, origin.Y);
+            g.TranslateTransform(oldorigin.X, oldorigin.Y);
         }
 
         /// <summary>

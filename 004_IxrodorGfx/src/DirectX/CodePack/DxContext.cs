@@ -12,7 +12,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
     private readonly RenderTarget               target;
     private readonly GdiInteropRenderTarget     render;
     private          DrawingStateBlock          dsb = null;
-    private          PointF                     dso;
+    private          PointF                     oldorigin;
 
     internal DxContext(RenderTarget target, GdiInteropRenderTarget render) {
       this.target   = target;
@@ -46,12 +46,11 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
     public override void BeginTransform() {
       dsb = target.Factory.CreateDrawingStateBlock();
       target.SaveDrawingState(dsb);
-      var org = origin;
-      dso = org;
+      oldorigin = origin;
       // Moving the origin into the matrix lets later transforms act relative to it, while drawing
       // with a zero origin keeps points from being offset twice.
       origin = PointF.Empty; // ★origin を 0,0 にしておいて、自身で 原点を移動させて変形した後、元の原点分の Translate を変換行列にかける。
-      TranslateTransform(org.X, org.Y);
+      TranslateTransform(oldorigin.X, oldorigin.Y);
     }
 
     public override void EndTransform() {
@@ -59,7 +58,7 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
       target.RestoreDrawingState(dsb);
       dsb.Dispose();
       dsb = null;
-      origin = dso;
+      origin = oldorigin;
     }
 
     public override void ResetTransform() {

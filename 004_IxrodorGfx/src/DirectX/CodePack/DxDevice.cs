@@ -29,23 +29,22 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
     /// </summary>
     public override Canvas CreateCanvas(Image image) {
       var bitmap = (System.Drawing.Bitmap)image;
-      var lock1 = bitmap.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+      var sourceLock = bitmap.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
       // Copied out first so the GDI+ lock is released before the destination is locked.
-      var bytes = new byte[lock1.Stride * lock1.Height];
-      Marshal.Copy(lock1.Scan0, bytes, 0, bytes.Length);
-      bitmap.UnlockBits(lock1);
+      var bytes = new byte[sourceLock.Stride * sourceLock.Height];
+      Marshal.Copy(sourceLock.Scan0, bytes, 0, bytes.Length);
+      bitmap.UnlockBits(sourceLock);
       var retval =  this.CreateCanvas(image.Width, image.Height);
-      var bitmap1 = (ImagingBitmap)retval.NativeObject;
-      var lock2 = bitmap1.Lock(new BitmapRectangle(0,0,image.Width,image.Height), BitmapLockOptions.Write);
-      var buffsize = lock2.DataSize;
-      var buffptr = lock2.DataPointer;
-      var h = lock2.Size.Height;
-      var stride =(int)lock2.Stride;
+      var canvasBitmap = (ImagingBitmap)retval.NativeObject;
+      var canvasLock = canvasBitmap.Lock(new BitmapRectangle(0,0,image.Width,image.Height), BitmapLockOptions.Write);
+      var buffptr = canvasLock.DataPointer;
+      var h = canvasLock.Size.Height;
+      var stride =(int)canvasLock.Stride;
       for(int i = 0; i < h; ++i) {
         // Both buffers use 32-bit pixels, and every row copies Width*4 bytes.
         Marshal.Copy(bytes, i * stride, buffptr.Offset(i*stride), image.Width * 4);
       }
-      lock2.Dispose();
+      canvasLock.Dispose();
       return retval;
     }
 

@@ -40,9 +40,9 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
     }
 
     public override Texture CreateTexture(Canvas original) {
-      var surface = original as DxCanvas2;
-      if (surface != null) {
-        var os = (Microsoft.WindowsAPICodePack.DirectX.Graphics.Surface)surface.NativeObject;
+      var canvas = original as DxCanvas2;
+      if (canvas != null) {
+        var os = (Microsoft.WindowsAPICodePack.DirectX.Graphics.Surface)canvas.NativeObject;
         var bp = new BitmapProperties(new PixelFormat(Microsoft.WindowsAPICodePack.DirectX.Graphics.Format.B8G8R8A8UNorm, AlphaMode.Premultiplied), 0f, 0f);
         // Shares the GPU surface without copying, so the texture shows later drawing on that
         // canvas.

@@ -61,9 +61,9 @@ namespace Ixrodor.Gfx.DirectX.CodePack {
 
     public override SizeF MeasureText(string text, float maxWidth, float maxHeight) {
       // Layout sized by maxWidth and maxHeight; text is wrapped within maxWidth.
-      using (var textext = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight)) {
-        var textmetrics = textext.Metrics;
-        return new SizeF(textmetrics.Width, textmetrics.Height);
+      using (var layout = this.factory.CreateTextLayout(text, this.format, maxWidth, maxHeight)) {
+        var metrics = layout.Metrics;
+        return new SizeF(metrics.Width, metrics.Height);
       }
     }
   }
