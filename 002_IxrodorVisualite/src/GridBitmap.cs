@@ -91,8 +91,6 @@ namespace Ixrodor.Visualite {
                 // e.g. buffer 300 wide with 128-wide cells steps by 256.
                 int bufSize_Width = bufCell_Width * this.CellWidth;
                 int bufSize_Height = bufCell_Height * this.CellHeight;
-                int bufCount_X = CalcCount(this.Width, buffer.Width);
-                int bufCount_Y = CalcCount(this.Height, buffer.Height);
                 int height_des = this.Height;
                 int offy = 0;
                 while (height_des > 0) {
@@ -125,8 +123,8 @@ namespace Ixrodor.Visualite {
             int cntY_grid = this.CellCountY;
             // Clamps to the grid's remaining cells so the last band does not index past the right
             // or bottom edge.
-            int cntX_des = (int)Math.Min(cntX_grid - ix0, CalcCount(surface.Width, this.CellWidth));
-            int cntY_des = (int)Math.Min(cntY_grid - iy0, CalcCount(surface.Height, this.CellHeight));
+            int cntX_des = Math.Min(cntX_grid - ix0, CalcCount(surface.Width, this.CellWidth));
+            int cntY_des = Math.Min(cntY_grid - iy0, CalcCount(surface.Height, this.CellHeight));
             Size cellSize = new Size(this.CellWidth, this.CellHeight);
             Rectangle dstRect = new Rectangle(Point.Empty, cellSize);
             for (int iy = iy0; iy < iy0 + cntY_des; ++iy) {

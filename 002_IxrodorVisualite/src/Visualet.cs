@@ -330,7 +330,7 @@ namespace Ixrodor.Visualite {
             using (Context g = surface.BeginDraw()) {
                 DrawContext c = new DrawContext(device, canvas, surface, g, time, alpha);
                 c.Origin = PointF.Empty;
-                c.CursorPos = (PointF)cursorpos;
+                c.CursorPos = cursorpos;
                 Stopwatch _sw = this.sw;
                 if (_sw == null) {
                     this.Layout(c);
@@ -353,9 +353,9 @@ namespace Ixrodor.Visualite {
                     {
                         // The handler is copied to a local so a concurrent unsubscribe cannot null
                         // it between check and call.
-                        Action<double, double> me = this.PerformanceMeasured;
-                        if (me != null)
-                            me(layoutMs, drawMs);
+                        Action<double, double> handler = this.PerformanceMeasured;
+                        if (handler != null)
+                            handler(layoutMs, drawMs);
                     }
                 }
             }

@@ -15,13 +15,13 @@ namespace Ixrodor.Visualite.Components {
 		/// Environment.NewLine is listed first so a "\r\n" pair splits once and does not leave an
 		/// empty line between "\r" and "\n".
 		/// </summary>
-		private static readonly string[] LINE_SEPARATERS = { Environment.NewLine, "\r", "\n" };
+		private static readonly string[] LINE_SEPARATORS = { Environment.NewLine, "\r", "\n" };
 
 		private Color currentFore = Color.White;
 		private Color currentEdge = Color.Black;
 		private Color currentFill = Color.Transparent;
 		private string currentFontFamily = "ＭＳ Ｐゴシック";
-		private int currentFontWeight = 400;
+		private int currentFontWeight = (int) FontWeight.Normal;
 		private float currentFontSize = 16;
 		private string currentText;
 
@@ -230,7 +230,7 @@ namespace Ixrodor.Visualite.Components {
 				var h = (int) Math.Ceiling(ts.Height);
 				// Adds 4 px for each line after the first, matching the row step in Draw; three
 				// lines add 8 px.
-				h += 4 * (text.Split(LINE_SEPARATERS, StringSplitOptions.None).Length - 1); // 行の間隔を足しておく
+				h += 4 * (text.Split(LINE_SEPARATORS, StringSplitOptions.None).Length - 1); // 行の間隔を足しておく
 
 				this.SizeTo(w, h);
 			}
@@ -289,7 +289,7 @@ namespace Ixrodor.Visualite.Components {
 
 								var tf = this.tfTitle;
 								int i = 0;
-								foreach (var line in this.currentText.Split(LINE_SEPARATERS, StringSplitOptions.None)) {
+								foreach (var line in this.currentText.Split(LINE_SEPARATORS, StringSplitOptions.None)) {
 									float x = 0.0f;
 									// The row step is the format height plus 4 px, the same
 									// spacing added to the height in LayoutSelf.
