@@ -88,7 +88,7 @@ namespace Ixrodor.Overlay
             if ((WM.MOUSEFIRST <= msg && msg <= WM.MOUSELAST)
              || (WM.NCMOUSEFIRST <= msg && msg <= WM.NCMOUSELAST))
                 return true;
-            if (msg == 0x0200 || msg == 0x02A1)
+            if (msg == WM.MOUSEFIRST || msg == 0x02A1)
                 return true;
             return false;
         }

@@ -43,7 +43,7 @@ namespace Ixrodor.Overlay
             {
                 if (count > 0)
                 {
-                    long ave = sum / (long)count;
+                    long ave = sum / count;
                     // Midpoint of the average and the fastest step, e.g. an average of 200 and a
                     // minimum of 100 give 150.
                     current = (ave + min) / 2;

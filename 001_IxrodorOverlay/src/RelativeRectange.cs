@@ -30,7 +30,7 @@ namespace Ixrodor.Overlay
 				}
 				else
 				{
-					Weight = (float)padding / (float)length;
+					Weight = (float)padding / length;
 					Length = 0;
 				}
 			}
