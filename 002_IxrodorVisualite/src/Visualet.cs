@@ -375,8 +375,8 @@ namespace Ixrodor.Visualite {
                     if (!c.Layout(context)) {
                         // The index is stepped back so the next child is not skipped after
                         // removal.
-                        this.children.RemoveAt(i--);
-                        if (this.mouseCaptured == c) this.mouseCaptured = null;
+                        this.RemoveChild(c);
+                        --i;
                         c.Dispose();
                     }
                 }
